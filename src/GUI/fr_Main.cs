@@ -26,7 +26,7 @@ namespace PhoenixUpdate.GUI
 		{
 			try
 			{
-				Process.Start(xu.PhoenixPath + @"\PhoenixCommander.exe");
+				Process.Start(System.IO.Path.Combine(xu.PhoenixPath, "PhoenixCommander.exe"));
 			}
 			catch (Exception) { }
 			finally

@@ -216,7 +216,7 @@ namespace PhoenixUpdate.Class
 			 {
 				 try
 				 {
-					 fi.CopyTo(phoenixpath + @"\" + fi.Name, true);
+					 fi.CopyTo(Path.Combine(phoenixpath, fi.Name), true);
 					 Args.MessageToDisplay = "\r\nCopie de " + fi.Name + ".";
 					 this.OnUpdateChanged(Args);
 				 }
@@ -235,7 +235,7 @@ namespace PhoenixUpdate.Class
 			 #region etape 4: suppression du fichier options
 			 try
 			 {
-				 File.Delete(phoenixpath + @"\Options.srz");
+				 File.Delete(Path.Combine(phoenixpath, "Options.srz"));
 				 Args.MessageToDisplay = "\r\nEffacement des options.";
 				 this.OnUpdateChanged(Args);
 			 }
@@ -257,7 +257,7 @@ namespace PhoenixUpdate.Class
 				 foreach (Executable ex in this.Executables)
 				 {
 					 Args.MessageToDisplay += ex.ExecutableTitle + "\r\n";
-					 path = phoenixpath + @"\" + ex.ExecutablePath;
+					 path = Path.Combine(phoenixpath, ex.ExecutablePath);
 					 
 					 Process.Start(path);
 				 }

@@ -36,7 +36,7 @@ namespace Utils.Misc
         /// <returns></returns>
         public static String GetDirectoryFrom(String _Path)
         {
-            int index = _Path.LastIndexOf("\\");
+            int index = _Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             if(index > 0) _Path = _Path.Remove(index);
             return _Path.Trim(new Char[]{ '"' });
         }
