@@ -55,17 +55,19 @@ namespace PhoenixUpdate.Tests
 			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Phoenix")) key.SetValue("Path", path);
 		}
 
-		static String WriteDescription(String dir, String url)
+		static String WriteDescription(String dir, String url, bool keepOptions = false)
 		{
 			String path = Path.Combine(dir, "Update.XML");
 			File.WriteAllText(path, "<Phoenix><Version>2</Version><VersionTitle>Phoenix 2</VersionTitle><Url>" + url +
-				"</Url><Date>13/12/2026</Date><KeepOptions>False</KeepOptions><Text></Text><PostInstall><Executable>" +
+				"</Url><Date>13/12/2026</Date><KeepOptions>" + keepOptions + "</KeepOptions><Text></Text><PostInstall><Executable>" +
 				"<Name>Fin</Name><ExecutableRelativePath>PostInstall.sh</ExecutableRelativePath></Executable></PostInstall></Phoenix>");
 			return path;
 		}
 
-		[Fact]
-		public void Update_InstallsThePackageIntoThePhoenixFolder()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void Update_InstallsThePackageIntoThePhoenixFolder(bool keepOptions)
 		{
 			String root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			String package = Path.Combine(root, "package"), phoenix = Path.Combine(root, "phoenix");
@@ -81,7 +83,7 @@ namespace PhoenixUpdate.Tests
 			Process.Start("chmod", "+x " + Path.Combine(phoenix, "PostInstall.sh")).WaitForExit();
 			try
 			{
-				XmlUpdateManager xu = new XmlUpdateManager(WriteDescription(root, zip));
+				XmlUpdateManager xu = new XmlUpdateManager(WriteDescription(root, zip, keepOptions));
 				List<XmlUpdateEventArgs> events = null;
 				WithPhoenixPath(phoenix, () => { xu.Fill(); events = RunUpdate(xu); });
 
@@ -90,7 +92,7 @@ namespace PhoenixUpdate.Tests
 				Assert.StartsWith("\r\nMise à jour terminée.", events[events.Count - 1].MessageToDisplay);
 				Assert.Equal("nouveau", File.ReadAllText(Path.Combine(phoenix, "ReadMe.txt")));
 				Assert.Equal("base", File.ReadAllText(Path.Combine(phoenix, "Base.dat")));
-				Assert.False(File.Exists(Path.Combine(phoenix, "Options.srz")));
+				Assert.Equal(keepOptions, File.Exists(Path.Combine(phoenix, "Options.srz")));
 				for (int i = 0; i < 100 && !File.Exists(Path.Combine(phoenix, "mark")); i++) Thread.Sleep(100);
 				Assert.True(File.Exists(Path.Combine(phoenix, "mark")));
 			}
@@ -120,6 +122,7 @@ namespace PhoenixUpdate.Tests
 		{
 			String folder = Path.Combine(Path.GetTempPath(), "Phoenix");
 			Assert.Equal(folder, ApplicationPath.GetDirectoryFrom("\"" + Path.Combine(folder, "PhoenixUpdate.exe") + "\""));
+			Assert.Equal(".", ApplicationPath.GetDirectoryFrom("PhoenixUpdate.exe"));
 		}
 	}
 }

@@ -233,6 +233,7 @@ namespace PhoenixUpdate.Class
 			 #endregion
 
 			 #region etape 4: suppression du fichier options
+			 if (!vKeepOptions)
 			 try
 			 {
 				 File.Delete(Path.Combine(phoenixpath, "Options.srz"));

@@ -38,6 +38,7 @@ namespace Utils.Misc
         {
             int index = _Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             if(index > 0) _Path = _Path.Remove(index);
+            else if(index < 0) _Path = ".";
             return _Path.Trim(new Char[]{ '"' });
         }
     }
