@@ -49,8 +49,7 @@ namespace PhoenixUpdate.Class
 				this.vVersion = Int32.Parse(xd[vRootNode]["Version"].InnerText);
 				this.vVersionTitle = xd[vRootNode]["VersionTitle"].InnerText;
 				this.vUrl = xd[vRootNode]["Url"].InnerText;
-				String vDate = xd[vRootNode]["Date"].InnerText;
-				this.vDate = DateTime.Parse(vDate);
+				this.vDate = DateTime.Parse(xd[vRootNode]["Date"].InnerText);
 				this.vKeepOptions = Boolean.Parse(xd[vRootNode]["KeepOptions"].InnerText.ToLower());
 				this.vText = xd[vRootNode]["Text"].InnerText;
 
